@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SpookyChrono
+{
+    public partial class App : Application
+    {
+    }
+}
