@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SpookyChrono
 {
@@ -15,5 +16,11 @@ namespace SpookyChrono
             new LandmarkConfig { Seconds = 300, Title = "", Text = "CINQ MINUTES", Show = true, Sound = true }
         };
 
+        /// <summary>
+        /// The marks reached between two ticks: after previousSeconds and at or before
+        /// currentSeconds, in Seconds order.
+        /// </summary>
+        public static List<LandmarkConfig> Reached(IEnumerable<LandmarkConfig> marks, double previousSeconds, double currentSeconds) =>
+            marks.Where(m => m.Seconds > previousSeconds && m.Seconds <= currentSeconds).OrderBy(m => m.Seconds).ToList();
     }
 }

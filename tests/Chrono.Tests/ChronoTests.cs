@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Chrono.Tests
 {
-    public class SettingsTests
+    public class ChronoTests
     {
         [Fact]
         public void SaveThenLoadGivesBackEveryValue()
@@ -59,6 +59,16 @@ namespace Chrono.Tests
             Assert.NotEmpty(first);
             Assert.Empty(first.Intersect(second));
             Assert.Empty(first.Select(m => m.Id).Intersect(second.Select(m => m.Id)));
+        }
+
+        [Fact]
+        public void ReachedTakesTheMarksAfterThePreviousTickInSecondsOrder()
+        {
+            var marks = new[] { 3.0, 1.0, 2.0, 4.0 }.Select(s => new LandmarkConfig { Seconds = s }).ToList();
+
+            // 1 lies at the previous time, 4 after the current one.
+            Assert.Equal(new[] { 2.0, 3.0 }, ChronoMarks.Reached(marks, 1, 3).Select(m => m.Seconds));
+            Assert.Empty(ChronoMarks.Reached(marks, 2, 2));
         }
 
         [Fact]
