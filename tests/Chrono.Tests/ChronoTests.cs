@@ -29,7 +29,7 @@ namespace Chrono.Tests
             Assert.Equal(JsonSerializer.Serialize(saved), JsonSerializer.Serialize(loaded));
 
             // Without a file: the defaults, with the default landmarks.
-            File.Delete(AppSettings.FilePath);
+            Directory.Delete(Path.GetDirectoryName(AppSettings.FilePath)!, true);
             var defaults = AppSettings.Load();
             Assert.Equal("#0E1411", defaults.BackgroundColor);
             Assert.Equal(ChronoMarks.Defaults().Select(m => m.Seconds), defaults.Landmarks.Select(m => m.Seconds));
