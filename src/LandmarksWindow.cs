@@ -435,12 +435,13 @@ namespace SpookyChrono
         private static string FormatSeconds(double totalSeconds)
         {
             // Minutes are truncated and the remainder shown as seconds: 75 gives "01:15", 90.5
-            // gives "01:30.5", 5.25 gives "00:05.3".
+            // gives "01:30.5", 5.25 gives "00:05.3". The total is rounded to one decimal place
+            // first, so 119.97 gives "02:00" and not a seconds part of 60.
+            totalSeconds = System.Math.Round(totalSeconds, 1, System.MidpointRounding.AwayFromZero);
             int m = (int)(totalSeconds / 60);
             double s = totalSeconds - m * 60;
-            // Whole seconds are printed without a decimal; any fractional part is rounded to one
-            // decimal place.
-            string sStr = s == System.Math.Floor(s) ? ((int)s).ToString("D2") : s.ToString("00.0");
+            // Whole seconds are printed without a decimal, any other with a dot whatever the culture.
+            string sStr = s == System.Math.Floor(s) ? ((int)s).ToString("D2") : s.ToString("00.0", System.Globalization.CultureInfo.InvariantCulture);
             return $"{m:D2}:{sStr}";
         }
 
