@@ -118,7 +118,7 @@ namespace SpookyChrono
         {
             using var colorDialog = new ColorDialog();
             // Seeds the dialog with the colour currently shown.
-            if ((BackgroundColorPreview?.Fill as SolidColorBrush) is SolidColorBrush currentBrush)
+            if (BackgroundColorPreview?.Fill is SolidColorBrush currentBrush)
                 colorDialog.Color = System.Drawing.Color.FromArgb(
                     currentBrush.Color.A, currentBrush.Color.R, currentBrush.Color.G, currentBrush.Color.B);
 
@@ -141,7 +141,7 @@ namespace SpookyChrono
         private void ChangeBorderColor_Click(object sender, RoutedEventArgs e)
         {
             using var colorDialog = new ColorDialog();
-            if ((BorderColorPreview?.Fill as SolidColorBrush) is SolidColorBrush currentBrush)
+            if (BorderColorPreview?.Fill is SolidColorBrush currentBrush)
                 colorDialog.Color = System.Drawing.Color.FromArgb(
                     currentBrush.Color.A, currentBrush.Color.R, currentBrush.Color.G, currentBrush.Color.B);
 
@@ -164,7 +164,7 @@ namespace SpookyChrono
         private void PickColor(System.Windows.Shapes.Rectangle preview, Action<string> apply)
         {
             using var colorDialog = new ColorDialog();
-            if ((preview?.Fill as SolidColorBrush) is SolidColorBrush currentBrush)
+            if (preview?.Fill is SolidColorBrush currentBrush)
                 colorDialog.Color = System.Drawing.Color.FromArgb(
                     currentBrush.Color.A, currentBrush.Color.R, currentBrush.Color.G, currentBrush.Color.B);
             if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
