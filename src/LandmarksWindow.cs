@@ -326,11 +326,9 @@ namespace SpookyChrono
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                var c = System.Windows.Media.Color.FromArgb(
-                    dialog.Color.A, dialog.Color.R, dialog.Color.G, dialog.Color.B);
                 // Alpha is dropped: colours are stored as #RRGGBB, e.g. (61, 206, 97) becomes
                 // "#3DCE61".
-                string hex = $"#{c.R:X2}{c.G:X2}{c.B:X2}";
+                string hex = $"#{dialog.Color.R:X2}{dialog.Color.G:X2}{dialog.Color.B:X2}";
                 apply(hex);
                 UpdateSwatch(swatch, hex);
             }
